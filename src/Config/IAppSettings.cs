@@ -1,0 +1,5 @@
+namespace Brivodex.AddIn.Core.Framework.Config;
+
+public interface IAppSettings {
+    string BrivodexApiUrl { get; }
+}

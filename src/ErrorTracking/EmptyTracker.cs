@@ -1,0 +1,7 @@
+using System;
+
+namespace Brivodex.AddIn.Core.Framework.ErrorTracking;
+
+public class EmptyTracker : IErrorTracker {
+    public void TrackException(Exception exception) { }
+}

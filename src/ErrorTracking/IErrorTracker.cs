@@ -1,0 +1,7 @@
+using System;
+
+namespace Brivodex.AddIn.Core.Framework.ErrorTracking;
+
+public interface IErrorTracker {
+    void TrackException(Exception exception);
+}

@@ -1,0 +1,7 @@
+using OneOf;
+
+namespace Brivodex.AddIn.Core.Framework.Json;
+
+public interface IJsonConverter {
+    OneOf<T, JsonConversionFailed> Deserialize<T>(string json);
+}
