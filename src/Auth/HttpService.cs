@@ -14,10 +14,12 @@ namespace Brivodex.AddIn.Core.Framework.Auth;
 public class HttpService : IHttpService {
     private readonly HttpClient _httpClient;
     private readonly string _accessToken;
+    private readonly DateTime _validTo;
 
     public HttpService(HttpClient httpClient, string accessToken) {
         _httpClient = httpClient;
         _accessToken = accessToken;
+        _validTo = new JsonWebToken(accessToken).ValidTo;
     }
 
     public Task<HttpResponseMessage> GetAsync(Uri uri) {
@@ -29,9 +31,8 @@ public class HttpService : IHttpService {
     }
 
     private Task<HttpResponseMessage> SendAsync(HttpRequestMessage request) {
-        var validTo = new JsonWebToken(_accessToken).ValidTo;
-        if (validTo < DateTime.UtcNow)
-            throw new SecurityTokenExpiredException($"The access token expired at {validTo:u}.") { Expires = validTo };
+        if (_validTo < DateTime.UtcNow)
+            throw new SecurityTokenExpiredException($"The access token expired at {_validTo:u}.") { Expires = _validTo };
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _accessToken);
         return _httpClient.SendAsync(request);
     }
