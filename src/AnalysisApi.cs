@@ -67,7 +67,8 @@ public class AnalysisApi : IAnalysisApi {
     private static OneOf<AnalysisApiResult, SecurityTokenExpiredException, TimedOutAnalysis, JsonConversionFailed>
         TimedOutOrSuccessfulAnalysis(
             AnalysisApiResult validAnalysisResult) {
-        if (validAnalysisResult.analysisDto.State == ResultState.Pending)
+        if (validAnalysisResult.analysisDto.State == ResultState.Pending
+            || validAnalysisResult.analysisDto.Result?.OptimizationResult.Status == OptimizationResultState.Pending)
             return new TimedOutAnalysis(validAnalysisResult.analysisDto);
         return validAnalysisResult;
     }
@@ -112,12 +113,12 @@ public class AnalysisApi : IAnalysisApi {
     }
 
     /// <summary>
-    /// Reads Result.OptimizationResult without null checks, so the response must contain a result
-    /// object for this test to run.
+    /// A response without a result object, like one without optimization data, does not count as
+    /// pending.
     /// </summary>
     private bool OptimizationIsPending(OneOf<AnalysisApiResult, JsonConversionFailed> maybeValidAnalysisApiResult) {
         return maybeValidAnalysisApiResult.IsValid() && maybeValidAnalysisApiResult.AsAnalysisApiResult()
-            .analysisDto.Result.OptimizationResult.Status == OptimizationResultState.Pending;
+            .analysisDto.Result?.OptimizationResult.Status == OptimizationResultState.Pending;
     }
 
     /// <summary>

@@ -131,15 +131,30 @@ public class ApiTests {
 
     [Fact]
     public async Task PollOptimization_WaitsForTheOptimizationAndItsSuggestionsMapToTheModel() {
+        ReplyAnalysis("pending");
         ReplyAnalysis("finished", "{\"type\":\"cost_calculation\",\"optimization_result\":{\"status\":\"pending\"}}");
         ReplyAnalysis("finished", "{\"type\":\"cost_calculation\",\"optimization_result\":{\"status\":\"finished\"," +
             "\"suggestions\":[{\"cost_calculation\":{\"total_costs\":8.5},\"cost_saving\":\"15%\",\"title\":\"Thinner\",\"model_id\":7}]}}");
 
+        var api = AnalysisApi();
+
+        var withoutResult = await api.PollOptimization(new Uri(LOCATION));
+        var polled = await api.PollOptimization(new Uri(LOCATION));
+
+        Assert.True(withoutResult.IsT2);
+        var suggestion = polled.AsT0.analysisDto.Result.OptimizationResult.Suggestions.Single().ToModel();
+        Assert.Equal(3, _handler.Requests.Count);
+        Assert.Equal((8.5, "15%", "Thinner", 7), (suggestion.TotalCosts, suggestion.CostSaving, suggestion.Title, suggestion.ModelId));
+    }
+
+    [Fact]
+    public async Task PollOptimization_TimesOutWhenTheOptimizationIsStillPendingAfterTheBudget() {
+        ReplyAnalysis("finished", "{\"type\":\"cost_calculation\",\"optimization_result\":{\"status\":\"pending\"}}");
+
         var polled = await AnalysisApi().PollOptimization(new Uri(LOCATION));
 
-        var suggestion = polled.AsT0.analysisDto.Result.OptimizationResult.Suggestions.Single().ToModel();
-        Assert.Equal(2, _handler.Requests.Count);
-        Assert.Equal((8.5, "15%", "Thinner", 7), (suggestion.TotalCosts, suggestion.CostSaving, suggestion.Title, suggestion.ModelId));
+        Assert.True(polled.IsT2);
+        Assert.Equal(61, _handler.Requests.Count);
     }
 
     [Fact]
