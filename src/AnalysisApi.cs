@@ -68,7 +68,7 @@ public class AnalysisApi : IAnalysisApi {
         TimedOutOrSuccessfulAnalysis(
             AnalysisApiResult validAnalysisResult) {
         if (validAnalysisResult.analysisDto.State == ResultState.Pending
-            || validAnalysisResult.analysisDto.Result?.OptimizationResult.Status == OptimizationResultState.Pending)
+            || OptimizationIsPending(validAnalysisResult))
             return new TimedOutAnalysis(validAnalysisResult.analysisDto);
         return validAnalysisResult;
     }
@@ -116,7 +116,7 @@ public class AnalysisApi : IAnalysisApi {
     /// A response without a result object, like one without optimization data, does not count as
     /// pending.
     /// </summary>
-    private bool OptimizationIsPending(OneOf<AnalysisApiResult, JsonConversionFailed> maybeValidAnalysisApiResult) {
+    private static bool OptimizationIsPending(OneOf<AnalysisApiResult, JsonConversionFailed> maybeValidAnalysisApiResult) {
         return maybeValidAnalysisApiResult.IsValid() && maybeValidAnalysisApiResult.AsAnalysisApiResult()
             .analysisDto.Result?.OptimizationResult.Status == OptimizationResultState.Pending;
     }
