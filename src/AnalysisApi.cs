@@ -105,7 +105,7 @@ public class AnalysisApi : IAnalysisApi {
             return maybeValidAnalysisApiResult.Match<OneOf<AnalysisApiResult, SecurityTokenExpiredException,
                 TimedOutAnalysis, JsonConversionFailed>>(
                 validAnalysisResult => TimedOutOrSuccessfulAnalysis(validAnalysisResult),
-                validationFailed => validationFailed);
+                jsonConversionFailed => jsonConversionFailed);
         }
         catch (SecurityTokenExpiredException e) {
             return e;
