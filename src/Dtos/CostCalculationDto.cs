@@ -24,11 +24,10 @@ public class CostCalculationDto
 
     public CostCalculation ToCostCalculation()
     {
-        CostCalculation costCalc;
         switch (Status)
         {
             case CostCalculationStatus.Success:
-                costCalc = new SuccessfulCostCalculation
+                return new SuccessfulCostCalculation
                 {
                     Currency = Currency,
                     TotalCosts = TotalCosts,
@@ -38,15 +37,11 @@ public class CostCalculationDto
                     Bending = Bending.ToCosts(),
                     Welding = Welding.ToCosts()
                 };
-                break;
             // The explicit case only documents this status; it behaves the same as the default.
             case CostCalculationStatus.Nonsufficient:
             default:
-                costCalc = new ObfuscatedCostCalculation();
-                break;
+                return new ObfuscatedCostCalculation();
         }
-
-        return costCalc;
     }
 }
 
