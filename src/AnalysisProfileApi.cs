@@ -32,11 +32,8 @@ public class AnalysisProfileApi {
         // Checked before reading the body, because a rejected token gives no profile JSON.
         if (response.StatusCode == HttpStatusCode.Unauthorized) return new SecurityTokenExpiredException();
         var result = await response.Content.ReadAsStringAsync();
-        var deserializeResult = _jsonConverter
-            .Deserialize<UserAnalysisProfileInfoDto>(
-                result);
-        
-        return deserializeResult.Match<OneOf<UserAnalysisProfileInfo, JsonConversionFailed, SecurityTokenExpiredException>>(
+        return _jsonConverter.Deserialize<UserAnalysisProfileInfoDto>(result)
+            .Match<OneOf<UserAnalysisProfileInfo, JsonConversionFailed, SecurityTokenExpiredException>>(
             analysisProfileInfoDto => analysisProfileInfoDto.ToModel(),
             jsonConversionFailed => jsonConversionFailed
         );
